@@ -32,10 +32,10 @@ namespace LocalizationScan
         private static partial Regex ControlField();
 
         /// <summary>
-        /// Matches both plain assignments (Text = "...";) and the member-access
+        /// Matches both plain assignments (Text = "..."; or this.Text = "...";) and the member-access
         /// form (this.name.Text = "...";).
         /// </summary>
-        [GeneratedRegex(@"^\s*(?:(?:this\.)?(\w+)\.)?(Text|PlaceholderText)\s*=\s*""((?:[^""\\]|\\.)*)""\s*;", RegexOptions.Multiline)]
+        [GeneratedRegex(@"^\s*(?:this\.)?(?:(\w+)\.)?(Text|PlaceholderText)\s*=\s*""((?:[^""\\]|\\.)*)""\s*;", RegexOptions.Multiline)]
         private static partial Regex TextAssignment();
 
         /// <summary>
@@ -57,12 +57,12 @@ namespace LocalizationScan
                 var property = match.Groups[2].Value;
                 // Designer literals are regular C# strings, so escapes like \n or \" are decoded
                 // before the key is tested.
-                var value = Regex.Unescape(match.Groups[3].Value);
+                var value = UnescapeLiteral(match.Groups[3].Value);
 
-                // An unqualified assignment counts only for Text. A qualified one counts only when
-                // the owner was declared as a field: PlaceholderText requires TextBox, while Text
-                // requires one of the caption control types. Owners not declared in the same file
-                // never count.
+                // The form's own assignment (Text = or this.Text =) counts only for Text. A qualified
+                // one counts only when the owner was declared as a field: PlaceholderText requires
+                // TextBox, while Text requires one of the caption control types. Owners not declared
+                // in the same file never count.
                 var translatable = owner.Length == 0
                     ? property == "Text"
                     : typeByControl.TryGetValue(owner, out var type)
@@ -222,9 +222,7 @@ namespace LocalizationScan
 
             foreach (Match match in RegularString().Matches(sourceCode))
             {
-                // May throw on an escape sequence that Regex.Unescape rejects, which ends the
-                // scan.
-                yield return Regex.Unescape(match.Groups[1].Value);
+                yield return UnescapeLiteral(match.Groups[1].Value);
             }
 
             foreach (Match match in VerbatimString().Matches(sourceCode))
@@ -233,6 +231,21 @@ namespace LocalizationScan
                 // doubled quotes are collapsed.
                 yield return match.Groups[1].Value.Replace("\"\"", "\"");
             }
+        }
+
+        [GeneratedRegex(@"\\(?:x([0-9A-Fa-f]{1,4})|U([0-9A-Fa-f]{8})|.)", RegexOptions.Singleline)]
+        private static partial Regex CSharpEscape();
+
+        /// <summary>
+        /// Decodes the escapes of a regular C# literal. C# reads \x with one to four hex digits and has
+        /// \U with eight, which Regex.Unescape does not, so those become \u escapes first.
+        /// </summary>
+        private static string UnescapeLiteral(string literal)
+        {
+            return Regex.Unescape(CSharpEscape().Replace(literal, m =>
+                m.Groups[1].Success ? $@"\u{Convert.ToInt32(m.Groups[1].Value, 16):X4}"
+                : m.Groups[2].Success ? string.Concat(char.ConvertFromUtf32(Convert.ToInt32(m.Groups[2].Value, 16)).Select(c => $@"\u{(int)c:X4}"))
+                : m.Value));
         }
 
         #region Files to scan

@@ -62,9 +62,10 @@ public class KeyScannerTests
         var designer = """
             private System.Windows.Forms.Button saveButton;
             this.saveButton.Text = "Save \"all\"";
+            this.Text = "Orders";
             """;
 
-        Assert.Equal(new[] { "Save \"all\"" }, KeyScanner.ExtractDesignerKeys(designer));
+        Assert.Equal(new[] { "Save \"all\"", "Orders" }, KeyScanner.ExtractDesignerKeys(designer));
     }
 
     [Fact]
