@@ -18,7 +18,7 @@ namespace LocalizationScan
 
         #endregion
 
-        #region Control fields and the description / tooltip assingments made in designer files.
+        #region Control fields and the caption / placeholder assignments made in designer files.
 
         private static readonly HashSet<string> _textControls = new(StringComparer.Ordinal)
         {
@@ -270,7 +270,7 @@ namespace LocalizationScan
                 .Where(file => _sourceExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase))
                 .Where(file => !Path.GetRelativePath(root, file)
                     .Split(Path.DirectorySeparatorChar)
-                    .SkipLast(1)!
+                    .SkipLast(1)
                     .Any(folder => _ignoredFolders.Contains(folder, StringComparer.OrdinalIgnoreCase)
                         || folder.EndsWith(".Tests", StringComparison.OrdinalIgnoreCase)));
         }
